@@ -128,9 +128,11 @@ public static class Program
         World.Start();
         Smelter smelter = World.Smelter("smelter", "CopperOre", "TinOre", "IronScrap", "CopperOre");
         Smelter furnace = World.Smelter("blastfurnace", "BlackMetalScrap", "FlametalOre");
-        CookingStation oven = World.Oven("piece_oven");
+        CookingStation oven = World.Oven("piece_oven"), foundry = World.Oven("piece_FrostFoundry");
         Fireplace torch = World.Torch();
-        Show($"oven fuel on start: {oven.GetFuel()}/{oven.m_maxFuel}");
+        Show($"fuel on start: oven {oven.GetFuel()}/{oven.m_maxFuel}, FrostFoundry {foundry.GetFuel()}/{foundry.m_maxFuel}");
+        foundry.SetFuel(foundry.m_maxFuel);
+        foundry.RPC_AddItem(0, "BreadDough");
 
         Step("the player fills the smelter with four ores and bakes two breads; a frame passes");
         foreach (string ore in new[] { "CopperOre", "TinOre", "CopperOre", "IronScrap" })
@@ -145,6 +147,7 @@ public static class Program
         Step("three more frames");
         World.Frames(3);
         Show($"smelter: ore left {smelter.GetQueueSize()}, smelted {smelter.GetOutputAmount()}, fuel {smelter.GetFuel()}/{smelter.m_maxFuel}",
+            $"FrostFoundry, fuelled by the player: fuel {foundry.GetFuel()}/{foundry.m_maxFuel}",
             $"oven: fuel {oven.GetFuel()}/{oven.m_maxFuel}, slots [{string.Join("], [", oven.m_slotVisuals.Values)}], " +
             $"bread on the ground: {Resources.FindObjectsOfTypeAll<ItemDrop>().Count(i => i.name == "Bread" && i != World.Item("Bread"))}");
 
@@ -187,6 +190,12 @@ public static class Program
             smelter.OnAddOre(World.Item("CopperOre"));
         World.Frames(3);
         Show(smelter.OnHoverAddOre(), smelter.OnHoverAddFuel());
+
+        Step("the panel's switch turns it on again; a frame passes");
+        World.Press(KeyCode.F7);
+        World.Click("Automatic fuel");
+        World.Press(KeyCode.F7);
+        Show(smelter.OnHoverAddFuel());
 
         Step("the blast furnace's panel, seeded with its own metals, then Close");
         World.Look(furnace);
