@@ -36,7 +36,7 @@ internal static class Smelter_IsItemAllowed_Patch
 {
     private static void Postfix(Smelter __instance, string itemName, ref bool __result)
     {
-        ZNetView nv = __instance.GetComponent<ZNetView>();
+        ZNetView nv = __instance.m_nview;
         if (__result && nv != null && nv.IsValid())
             __result = TastyUtils.IsItemAllowedByFilter(nv, itemName);
     }
