@@ -72,15 +72,15 @@ namespace AutomaticFuel
                     // Not marked done, so it is retried up to the cap.
                     return;
                 }
-                int done = 0;
+                int registered = 0;
                 foreach (KeyValuePair<string, string> line in map)
                 {
                     // A throw here leaves the earlier keys registered. The catch then marks the
                     // work done.
                     addWord.Invoke(Localization.instance, new object[] { line.Key, line.Value });
-                    done++;
+                    registered++;
                 }
-                AutomaticFuelPlugin.AutomaticFuelLogger.LogInfo("[AutomaticFuel] registered " + done + " English strings with the game directly, so the " +
+                AutomaticFuelPlugin.AutomaticFuelLogger.LogInfo("[AutomaticFuel] registered " + registered + " English strings with the game directly, so the " +
                     "text reads properly without the language files or the library's own loader.");
                 _done = true;
             }

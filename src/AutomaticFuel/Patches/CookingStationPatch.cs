@@ -20,7 +20,7 @@ internal class CookingStationPatch
 	private static readonly ConcurrentDictionary<float, Stopwatch> Stopwatches = new ConcurrentDictionary<float, Stopwatch>();
 
 	[HarmonyPatch(typeof(CookingStation), "UpdateVisual")]
-	private class CookingStationSmoke_Patch
+	private class CookingStation_UpdateVisual_Patch
 	{
 		/// <summary>
 		/// Runs after UpdateVisual and redraws each slot with the fireLit value the game passed in.

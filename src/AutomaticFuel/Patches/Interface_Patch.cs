@@ -30,7 +30,7 @@ internal class Interface_Patch
     // Smelters show the station's on/off state in their hover text for both the
     // ore and the fuel switch.
     [HarmonyPatch(typeof(Smelter), "OnHoverAddOre")]
-    private static class Smelter_GetHoverText_Patch
+    private static class Smelter_OnHoverAddOre_Patch
     {
         private static void Postfix(Smelter __instance, ref string __result)
         {
@@ -49,7 +49,7 @@ internal class Interface_Patch
     }
 
     [HarmonyPatch(typeof(Smelter), "OnHoverAddFuel")]
-    private static class Smelter_GetHoverTextFuel_Patch
+    private static class Smelter_OnHoverAddFuel_Patch
     {
         private static void Postfix(Smelter __instance, ref string __result)
         {
