@@ -123,7 +123,4 @@ namespace UnityEngine
         // Everything the game has loaded is live here, so a load finds the same objects.
         public static T[] LoadAll<T>(string path) where T : Object => FindObjectsOfTypeAll<T>();
     }
-
-    // Only named by an alias in the plug-in.
-    public static class Random { }
 }

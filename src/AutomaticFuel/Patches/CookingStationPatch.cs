@@ -6,8 +6,6 @@ using System.Linq;
 using BepInEx;
 using BepInEx.Configuration;
 using UnityEngine;
-using Object = UnityEngine.Object;
-using Random = UnityEngine.Random;
 
 namespace AutomaticFuel.Patches;
 
@@ -36,7 +34,6 @@ internal class CookingStationPatch
 				__instance.SetSlotVisual(i, itemName, fireLit, status);
 			}
 
-			var nview = __instance.GetComponent<ZNetView>();
 			// The fire and fuel objects and the oven smoke below are only touched while
 			// fe_piece_oven is set.
 			if (!Configs.fe_piece_oven.Value) return;
@@ -50,9 +47,9 @@ internal class CookingStationPatch
 				// Only piece_oven clones have their smoke toggled, and fe_oven decides whether it
 				// is on.
 				if(!Configs.fe_oven.Value){
-					(Utils.FindChild(__instance.transform, "SmokeSpawner").gameObject.GetComponent<SmokeSpawner>()).enabled = false; 
+					Utils.FindChild(__instance.transform, "SmokeSpawner").gameObject.GetComponent<SmokeSpawner>().enabled = false; 
 				}else{
-					(Utils.FindChild(__instance.transform, "SmokeSpawner").gameObject.GetComponent<SmokeSpawner>()).enabled = true; 
+					Utils.FindChild(__instance.transform, "SmokeSpawner").gameObject.GetComponent<SmokeSpawner>().enabled = true; 
 				}
 			}
 		}
@@ -72,7 +69,7 @@ internal class CookingStationPatch
 			{
 				// Whatever fuel value the game tries to store is replaced with m_maxFuel, so
 				// burning fuel never lowers the stored amount.
-				fuel = (float)__instance.m_maxFuel;
+				fuel = __instance.m_maxFuel;
 			}
 		}		
     }

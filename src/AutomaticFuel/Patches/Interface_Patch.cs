@@ -1,7 +1,6 @@
 using HarmonyLib;
 using System;
 using UnityEngine;
-using Logger = BepInEx.Logging.Logger;
 
 namespace AutomaticFuel.Patches;
 
